@@ -29,7 +29,8 @@ namespace Fenlalio.Communication.Library.DispatcherAgent.Tests
         }
 
         /// <summary>
-        /// An agent as a library caller would write one: it hands the targets to a script.
+        /// An agent as a library caller would write one: it hands the targets to a script, which by
+        /// default fails them all.
         /// </summary>
         private class ScriptedAgent : DispatcherAgentBase
         {
@@ -143,7 +144,7 @@ namespace Fenlalio.Communication.Library.DispatcherAgent.Tests
             item.Recipients[0].State = CommunicationAddressStateEnum.SentSuccess;
             item.Recipients[1].State = item.Recipients[2].State = CommunicationAddressStateEnum.SentFailure;
             item.Persist();
-            var agent = new ScriptedAgent(targets => targets.Select(target => Report(target, true)));
+            var agent = new ScriptedAgent();
 
             agent.Send(item.Id, true);
 
@@ -227,7 +228,7 @@ namespace Fenlalio.Communication.Library.DispatcherAgent.Tests
             var item = NewItem("Archive", recipientAddress);
             item.ContentData = "<DataFields><fileObjectId>" + file.Id + "</fileObjectId><fileHashName>" + hashName + "</fileHashName></DataFields>";
             item.Priority = ItemPriorityEnum.Highest;
-            var agent = new ScriptedAgent(targets => targets.Select(target => Report(target, true)));
+            var agent = new ScriptedAgent();
 
             agent.Send(item, false);
 
