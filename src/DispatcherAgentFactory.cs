@@ -11,8 +11,8 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
     public static class DispatcherAgentFactory
     {
         /// <summary>
-        /// Parameterless form that asks for the "MessageDispatcherAgent" key. The result depends
-        /// entirely on whether the switch below has that label.
+        /// Parameterless form that asks for the "MessageDispatcherAgent" key, which the switch below
+        /// maps to the messages agent.
         /// </summary>
         public static IDispatcherAgent GetDispatcherAgent()
         {
@@ -21,13 +21,12 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
 
         /// <summary>
         /// A null entity falls back to the parameterless form instead of throwing. Otherwise the
-        /// key is Type.Name, which carries no namespace. For example, an entity of class Message
-        /// yields "Message", not its full name. Labels that include a namespace therefore match
-        /// only when a caller passes the string directly.
+        /// key is Type.FullName. For example, an entity of class Message yields
+        /// "Fenlalio.CommonLibrary.Entities.Messages.Message", which matches its label below.
         /// </summary>
         public static IDispatcherAgent GetDispatcherAgent(BaseEntity content)
         {
-            return content == null ? GetDispatcherAgent() : GetDispatcherAgent(content.GetType().Name);
+            return content == null ? GetDispatcherAgent() : GetDispatcherAgent(content.GetType().FullName);
         }
 
         /// <summary>
@@ -49,6 +48,7 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
                     dispatcher = TryCreateDispather("RequestNotificationDispatcherAgent", "Fenlalio.Communication.Library.MessageDispatcherAgent");
                     break;
 
+                case "MessageDispatcherAgent":
                 case "XML.EAuctionNotification":
                 // Several unrelated keys share one agent. Dotted keys such as
                 // "FinishPublishContract.CreateReceipt" are plain strings, not type names, and are
