@@ -318,9 +318,7 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
                     break;
 
                 case "PublishBiddersRepliesList":
-                    // The double assignment stores the same value twice and has no effect beyond a
-                    // single assignment.
-                    dispatcher = dispatcher = TryCreateDispather("SendToNodeDispatcherAgent", "Fenlalio.Communication.Library.MessageDispatcherAgent");
+                    dispatcher = TryCreateDispather("SendToNodeDispatcherAgent", "Fenlalio.Communication.Library.MessageDispatcherAgent");
                     break;
 
                 case "Request.StartImportLots":
