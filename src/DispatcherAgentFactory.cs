@@ -54,14 +54,14 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
                 // "FinishPublishContract.CreateReceipt" are plain strings, not type names, and are
                 // never produced by the entity overload.
                 case "FinishPublishContract.CreateReceipt":
-                case("NextWay.Entities.Marketplace.Tendering.ProcessMessage"):
-                case("Fenlalio.CommonLibrary.Entities.Vortalreceiver.FenlalioEnvelope"):
-                case("Fenlalio.CommonLibrary.Entities.Vortalreceiver.DocumentReceiver"):
-                case("Fenlalio.CommonLibrary.Entities.Vortalreceiver.FenlalioPackage"):
-                case("Fenlalio.CommonLibrary.Entities.Vortalreceiver.FenlalioReceipt"):
-                case("Fenlalio.CommonLibrary.Entities.Messages.Message"):
-                case("Fenlalio.CommonLibrary.Entities.Communications.CustomMailMessage"):
-                case("Fenlalio.CommonLibrary.Entities.AppProfiles.ServiceProvisionItem"):
+                case "NextWay.Entities.Marketplace.Tendering.ProcessMessage":
+                case "Fenlalio.CommonLibrary.Entities.Vortalreceiver.FenlalioEnvelope":
+                case "Fenlalio.CommonLibrary.Entities.Vortalreceiver.DocumentReceiver":
+                case "Fenlalio.CommonLibrary.Entities.Vortalreceiver.FenlalioPackage":
+                case "Fenlalio.CommonLibrary.Entities.Vortalreceiver.FenlalioReceipt":
+                case "Fenlalio.CommonLibrary.Entities.Messages.Message":
+                case "Fenlalio.CommonLibrary.Entities.Communications.CustomMailMessage":
+                case "Fenlalio.CommonLibrary.Entities.AppProfiles.ServiceProvisionItem":
                     dispatcher = TryCreateDispather("FenlalioMessagesDispatcherAgent", "Fenlalio.Communication.Library.MessageDispatcherAgent");
                     break;
 
@@ -254,14 +254,10 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
                 case "ChangeStateOnOpportunityFromBuyerSide":
                 case "ChangeStateComplexOnOpportunityFromBuyerSide":
                 case "ChangeOpportunityDossierState":
-                case (
-                        "ChangeStateOnOpportunityFromBuyerSideRetro"):
-                case (
-                        "ChangeStateComplexOnOpportunityFromBuyerSideRetro"):
-                case (
-                        "ChangeOpportunityDossierStateRetro"):
-                case (
-                        "MigrationChangeOpportunitiesDossierStateRetro"):
+                case "ChangeStateOnOpportunityFromBuyerSideRetro":
+                case "ChangeStateComplexOnOpportunityFromBuyerSideRetro":
+                case "ChangeOpportunityDossierStateRetro":
+                case "MigrationChangeOpportunitiesDossierStateRetro":
                     dispatcher = TryCreateDispather("OpportunityDossierDispatcherAgent", "Fenlalio.Communication.Library.OpportunityDossierDispatcherAgent");
                     break;
 
