@@ -60,7 +60,7 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
             bool decisionControlRecipientsFailed = false;
 
             // Recipients that have not been sent successfully yet
-            var outboxItemNotSent = new List<CommunicationAddress>();
+            var recipientsNotSent = new List<CommunicationAddress>();
 
             #region Update item recipients status (if not sent yet) 
             foreach (CommunicationAddress recipient in item.Recipients)
@@ -70,7 +70,7 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
                     continue;
 
                 // Add to an identity list
-                outboxItemNotSent.Add(recipient);
+                recipientsNotSent.Add(recipient);
 
                 // Only recipients that already failed before this call have their retry counters
                 // raised. A recipient in any other unsent state is sent without counting a retry.
@@ -97,7 +97,7 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
             {
                 // Only recipients not yet sent are passed in, so earlier successes are never
                 // resent.
-                reports = SendItem(item, outboxItemNotSent, isAsyncCall);
+                reports = SendItem(item, recipientsNotSent, isAsyncCall);
             }
             catch (Exception exc)
             {
@@ -105,7 +105,7 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
                 // message. This keeps the state logic below uniform for exceptions and reported
                 // errors.
                 List<DeliveryReport> errorReports = new List<DeliveryReport>();
-                foreach (CommunicationAddress recipient in outboxItemNotSent)
+                foreach (CommunicationAddress recipient in recipientsNotSent)
                 {
                     errorReports.Add(new DeliveryReport
                     {
@@ -123,7 +123,7 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
             // was not targeted, or is unknown, only sets the item's error message.
             foreach (DeliveryReport report in reports)
             {
-                var foundRecipient = outboxItemNotSent.Find(rec => rec.GlobalIdentifier == report.RecipientIdentifier);
+                var foundRecipient = recipientsNotSent.Find(rec => rec.GlobalIdentifier == report.RecipientIdentifier);
                 if (foundRecipient != null)
                 {
                     if (report.HasErrors)
