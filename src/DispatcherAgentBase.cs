@@ -189,9 +189,9 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
                 // then not be persisted.
                 if (item.ContentClassName == "Archive" && item.ContentData.Contains("<DataFields>"))
                 {
-                    var lastRetry = new XmlDocument();
-                    lastRetry.LoadXml(item.ContentData);
-                    var fileHashName = lastRetry["DataFields"]["fileHashName"].InnerXml;
+                    var contentXml = new XmlDocument();
+                    contentXml.LoadXml(item.ContentData);
+                    var fileHashName = contentXml["DataFields"]["fileHashName"].InnerXml;
                     var signatures = Signature.Repository.GetSignatureByFileId(fileHashName);
                     if (signatures != null && signatures.Count > 0)
                     {
@@ -201,7 +201,7 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
                     }
                     else
                     {
-                        var fileObjectId = Convert.ToInt64(lastRetry["DataFields"]["fileObjectId"].InnerXml);
+                        var fileObjectId = Convert.ToInt64(contentXml["DataFields"]["fileObjectId"].InnerXml);
                         var file = File.Repository.GetFileStateById(fileObjectId);
                         if (file != null && file.State == FileStateEnum.Invalid)
                         {
