@@ -330,8 +330,7 @@ namespace Fenlalio.Communication.Library.DispatcherAgent
         /// </summary>
         protected void AddSuccessToDeliveryReportList(List<DeliveryReport> list, CommunicationAddress recipient, AcknowledgeTypeEnum ackResult, string message = null)
         {
-            var recipients = new List<CommunicationAddress> { recipient };
-            this.UpdateDeliveryReportList(list, recipients, false, message, ackResult);
+            this.UpdateDeliveryReportList(list, new List<CommunicationAddress> { recipient }, false, message, ackResult);
         }
 
         protected void AddSuccessToDeliveryReportList(List<DeliveryReport> list, CommunicationAddress recipient, AcknowledgeTypeEnum ackResult)
